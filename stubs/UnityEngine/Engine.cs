@@ -94,7 +94,8 @@ namespace UnityEngine
 		{
 			try
 			{
-				r.stopped |= r.it == null || !r.it.MoveNext();
+				bool ended = r.it == null || !r.it.MoveNext();
+				r.stopped |= ended;
 			}
 			catch (Exception e)
 			{
