@@ -938,7 +938,7 @@ public class PlayerController : MonoBehaviour {
 				{
 					if(!done)
 					{
-						tempsPos = transform.position;
+						tempsPos2 = transform.position;
 						done = true;
 					}
 					transform.position = Vector3.Slerp(tempsPos2, poleBone.transform.position + endStickToPoleOffset, timer2 / (timerSautPerche / 2f));
