@@ -194,16 +194,15 @@ public class JobTests : IDisposable
 	[Fact]
 	public void PassZonesNearAndPastTheRecordPlayTheSoundAndShowTheEffect()
 	{
-		Save("{\"totalTotem\":1}");
 		Example.Build();
 		Vault("enter passZone");
-		Assert.Equal(0, Sounds("nearRecord"));
+		Assert.Equal(1, Sounds("nearRecord"));
 		Play("enter passZone");
 		Assert.Equal(1, Sounds("nearRecord"));
 		Assert.Equal(0, Count("record(Clone)"));
 		Play("wait 120");
 		Vault("enter passZone");
-		Assert.Equal(1, Count("record(Clone)"));
+		Assert.True(Engine.scene.Single(g => g.name == "record(Clone)").activeSelf);
 		Assert.Equal(1, Sounds("nearRecord"));
 	}
 
@@ -236,7 +235,7 @@ public class JobTests : IDisposable
 		SpawnObstacle.active = true;
 		Vault("enter passZone", "enter tapis", "wait 60", "exit tapis", "wait 60", "enter obstacle");
 		Assert.True(Game.gameOver);
-		Assert.Equal(1, Count("mort(Clone)"));
+		Assert.True(Engine.scene.Single(g => g.name == "mort(Clone)").activeSelf);
 		Assert.Equal(300, Game.scorePremierePartie);
 		Assert.Equal(0, Player.playerAnimator.speed);
 		Assert.Contains("analytics: Game Over {totem passés: 1", output.ToString());
