@@ -94,6 +94,7 @@ namespace UnityEngine
 		{
 			try
 			{
+				// Read stopped only after MoveNext: the routine may stop itself by name while it runs.
 				bool ended = r.it == null || !r.it.MoveNext();
 				r.stopped |= ended;
 			}
@@ -220,6 +221,7 @@ namespace UnityEngine
 					continue;
 				}
 				N.Vector3 half = N.Vector3.Abs(g.transform.localScale) / 2, low = (N.Vector3)(g.transform.position - origin) - half, high = low + 2 * half;
+				N.Vector3 toLow = low / d, toHigh = high / d;
 				float near = 0, far = maxDistance;
 				for (int i = 0; i < 3; i++)
 				{
@@ -228,8 +230,8 @@ namespace UnityEngine
 						near = low[i] > 0 || high[i] < 0 ? float.MaxValue : near;
 						continue;
 					}
-					near = Math.Max(near, Math.Min(low[i] / d[i], high[i] / d[i]));
-					far = Math.Min(far, Math.Max(low[i] / d[i], high[i] / d[i]));
+					near = Math.Max(near, Math.Min(toLow[i], toHigh[i]));
+					far = Math.Min(far, Math.Max(toLow[i], toHigh[i]));
 				}
 				if (near <= far)
 				{
