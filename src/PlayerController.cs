@@ -380,8 +380,6 @@ public class PlayerController : MonoBehaviour {
 
 	private void TargetingTime()
 	{
-		StartCoroutine("RotatePersoPrepareJump");
-
 		if(son_step)
 		{
 			son_step = false;
@@ -411,6 +409,9 @@ public class PlayerController : MonoBehaviour {
 			poleAnimator.SetBool("JumpReady", true);
 			playerAnimator.SetBool("HasJumped", false);
 			playerAnimator.SetBool("HasTouchedGround", false);
+
+			// Started once a charge, after hasJumped is cleared, so one routine moves the player.
+			StartCoroutine("RotatePersoPrepareJump");
 		}
 
 		isPressed = true;

@@ -70,6 +70,8 @@ public class JobTests : IDisposable
 		Material material = PoleInPlay.GetComponentInChildren<Renderer>().material;
 		int footsteps = Sounds("footStep");
 		Play("hold 15");
+		// One slide from where the charge began, not a new one each frame.
+		Assert.Equal(Vector3.Lerp(Vector3.zero, GameObject.FindGameObjectWithTag("poleBone").transform.position + Player.stickToPoleOffset, Player.timer / 0.5f).x, Body.position.x, 3);
 		Assert.Equal(1, Sounds("stickpole"));
 		Assert.Equal(0.28f * 2.1f, material.GetFloat("_Lerp1"), 3);
 		Assert.Equal(0, material.GetFloat("_Lerp2"));
