@@ -891,7 +891,7 @@ public class PlayerController : MonoBehaviour {
 					pole.transform.position = Vector3.Lerp(pole.transform.position, poleOffset, polePickSpeed * Time.deltaTime);
 				}
 
-				if (pole.transform.rotation.x < poleRotation.x)
+				if (pole.transform.rotation.x < Quaternion.Euler(poleRotation).x)
 				{
 					pole.transform.Rotate(Vector3.right * poleSpeedMulitplier * Time.deltaTime);
 				}

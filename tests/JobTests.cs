@@ -164,7 +164,11 @@ public class JobTests : IDisposable
 		Play("wait 2");
 		Assert.Equal(x - 0.2f, Body.position.x, 3);
 		int footsteps = Sounds("footStep");
-		Play("wait 60");
+		// With a hand angle under the ground pole's, the pickup does not turn the pole away from it.
+		Player.poleRotation = new Vector3(10, -90, 0);
+		Play("wait 20");
+		Assert.Equal(0.5f, PoleInPlay.transform.rotation.x, 3);
+		Play("wait 40");
 		Assert.Equal(Vector3.zero, Body.position);
 		Assert.True(PoleInPlay.GetComponent<Pole>().isInHand);
 		Assert.Equal(new Vector3(1, 1, 0), PoleInPlay.transform.position);
