@@ -713,7 +713,7 @@ public class PlayerController : MonoBehaviour {
         {
             // Removes whole level chunks whose child is hit along the lane at height 0.5 so the
             // bounce lands clear.
-            if (hit.collider.gameObject.tag != "player" && hit.collider.gameObject.transform.parent.tag == "level")
+            if (hit.collider.gameObject.tag != "player" && hit.collider.gameObject.transform.parent != null && hit.collider.gameObject.transform.parent.tag == "level")
             {
                 Destroy(hit.collider.gameObject.transform.parent.gameObject);
             }

@@ -216,6 +216,11 @@ public class JobTests : IDisposable
 	public void ThirdMatOfAStreakBouncesOverCoinsAndClearsTheLevelAhead()
 	{
 		Example.Build();
+		// A collider with no parent in the lane, then one more level chunk behind it.
+		new GameObject("loose").AddComponent<BoxCollider>().transform.position = new Vector3(10, 0.5f, 0);
+		GameObject totem = new GameObject("totem");
+		totem.AddComponent<BoxCollider>().transform.position = new Vector3(30, 0.5f, 0);
+		totem.transform.parent = new GameObject("level") { tag = "level" }.transform;
 		Vault("enter passZone", "enter tapis", "enter tapis", "enter tapis", "wait 60");
 		Assert.Equal(5, Count("piece(Clone)"));
 		Assert.Equal(0, Count("level"));
