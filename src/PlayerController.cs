@@ -635,8 +635,9 @@ public class PlayerController : MonoBehaviour {
                     // current speed so the player meets it at that moment.
                     GameObject obj = Instantiate(piece, new Vector3(transform.position.x + Mathf.Abs(GameManager.instance.vitesse) * intervalUse, curveB.Evaluate(intervalUse) + 0.5f, 0), Quaternion.identity);
                     obj.tag = "piece";
-                    obj.AddComponent<MovePlatform>().temps = 0;
-                    obj.AddComponent<MovePlatform>().backgroundSpeed = 1;
+                    MovePlatform movePlatform = obj.AddComponent<MovePlatform>();
+                    movePlatform.temps = 0;
+                    movePlatform.backgroundSpeed = 1;
                     obj.SetActive(true);
                 }
                 
