@@ -349,14 +349,13 @@ public class PlayerController : MonoBehaviour {
 			if (firstPole)
 			{
 				firstPole = false;
-				pole = (GameObject)Instantiate(polePrefab, poleOffset, Quaternion.Euler(poleRotation));
-				Pole tempPoleScript = pole.GetComponent<Pole>();
-				tempPoleScript.isInHand = true;
+				pole = Instantiate(polePrefab, poleOffset, Quaternion.Euler(poleRotation));
 				poleScript = pole.GetComponent<Pole>();
+				poleScript.isInHand = true;
 			}
 			else
 			{
-				pole = (GameObject)Instantiate(polePrefab, new Vector3(3.8f, 0,-0.22f), Quaternion.Euler(new Vector3(90,-90,0)));
+				pole = Instantiate(polePrefab, new Vector3(3.8f, 0,-0.22f), Quaternion.Euler(new Vector3(90,-90,0)));
 				pole.GetComponent<BoxCollider>().enabled = false;
 				poleScript = pole.GetComponent<Pole>();
 				StartCoroutine("pickPole");
@@ -998,23 +997,23 @@ public class PlayerController : MonoBehaviour {
 				switch(i)
 				{
 				case 2:
-					GameObject g = (GameObject)Instantiate (skin_head [0], bone_head.transform.position, skin_head [0].transform.rotation);
+					GameObject g = Instantiate (skin_head [0], bone_head.transform.position, skin_head [0].transform.rotation);
 					g.transform.parent = bone_head.transform;
 					break;
 				case 3:
-					GameObject g1 = (GameObject)Instantiate (skin_head [1], bone_head.transform.position, skin_head [1].transform.rotation);
+					GameObject g1 = Instantiate (skin_head [1], bone_head.transform.position, skin_head [1].transform.rotation);
 					g1.transform.parent = bone_head.transform;
 					break;
 				case 4:
-					GameObject g2 = (GameObject)Instantiate (skin_head [2], bone_head.transform.position, skin_head [2].transform.rotation);
+					GameObject g2 = Instantiate (skin_head [2], bone_head.transform.position, skin_head [2].transform.rotation);
 					g2.transform.parent = bone_head.transform;
 					break;
 				case 7:
-					GameObject g3 = (GameObject)Instantiate (skin_head [3], bone_head.transform.position, skin_head [3].transform.rotation);
+					GameObject g3 = Instantiate (skin_head [3], bone_head.transform.position, skin_head [3].transform.rotation);
 					g3.transform.parent = bone_head.transform;
 					break;
 				case 8:
-					GameObject g4 = (GameObject)Instantiate (skin_head [4], bone_head.transform.position, skin_head [4].transform.rotation);
+					GameObject g4 = Instantiate (skin_head [4], bone_head.transform.position, skin_head [4].transform.rotation);
 					g4.transform.parent = bone_head.transform;
 					break;
 				}
