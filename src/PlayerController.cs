@@ -277,7 +277,7 @@ public class PlayerController : MonoBehaviour {
 
 			// Each completed salto is worth 2 points, added on landing before the per-jump counter
 			// is reset.
-			GameManager.instance.score += 2 * GameManager.instance.salto;
+			GameManager.instance.score += POINT_SALTO * GameManager.instance.salto;
 
 			GameManager.instance.saltoTotaux += GameManager.instance.salto;
 
@@ -678,7 +678,7 @@ public class PlayerController : MonoBehaviour {
                 GameManager.instance.score += pointSaut * GameManager.instance.travel;
                 GameManager.instance.nbTotem += GameManager.instance.travel;
                 GameManager.instance.saltoTotaux += GameManager.instance.salto;
-                GameManager.instance.score += 2 * GameManager.instance.salto;
+                GameManager.instance.score += POINT_SALTO * GameManager.instance.salto;
 
 				Dictionary<string, object> props = new Dictionary<string, object>
 				{
